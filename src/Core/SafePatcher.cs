@@ -324,7 +324,7 @@ namespace ActiveCombat.Core
     private static IEnumerable<MethodInfo> OurPatches(MethodBase original)
     {
       // Null when nothing is patched on the method. The result is then empty.
-      Patches? info = Harmony.GetPatchInfo(original);
+      HarmonyLib.Patches? info = Harmony.GetPatchInfo(original);
       // Only this Harmony instance's patches are counted. Other mods' patches on the same method
       // are ignored.
       return info?.Prefixes.Concat(info.Postfixes).Concat(info.Transpilers).Concat(info.Finalizers)

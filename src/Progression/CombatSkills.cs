@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using ActiveCombat.Core;
-using Jotunn.Configs;
 using UnityEngine;
 
 namespace ActiveCombat.Progression

@@ -1,0 +1,26 @@
+// Stand-in for the game's ZDO (a networked object's synced values), its id ZDOID and the value names ZDOVars.
+using System.Collections.Generic;
+
+public partial class ZDO
+{
+    private static long s_nextId;
+    private readonly Dictionary<int, float> m_floats = new Dictionary<int, float>();
+
+    public ZDOID m_uid = new ZDOID(++s_nextId);
+
+    public void Set(int hash, float value) => m_floats[hash] = value;
+    public float GetFloat(int hash, float defaultValue = 0f) => m_floats.TryGetValue(hash, out float value) ? value : defaultValue;
+}
+
+public struct ZDOID
+{
+    public long m_id;
+    public ZDOID(long id) { m_id = id; }
+}
+
+public static partial class ZDOVars
+{
+    public static readonly int s_stamina = "stamina".GetStableHashCode();
+    public static readonly int s_health = "health".GetStableHashCode();
+    public static readonly int s_eitr = "eitr".GetStableHashCode();
+}
