@@ -1,9 +1,12 @@
 // The host example: starts the game, loads the plug-in as the loader would, enters the world, then
 // reads lines from standard input until it ends and turns each into a call on the World.
 using System.Globalization;
+using System.Linq;
 
 World.Start();
-BepInEx.Bootstrap.Chainloader.LoadPlugin(typeof(ActiveCombat.ActiveCombatPlugin));
+// With the argument "scythes" the example caller of ActiveCombatApi is loaded after the plug-in.
+BepInEx.Bootstrap.Chainloader.LoadPlugins(args.Contains("scythes")
+    ? [typeof(ActiveCombat.ActiveCombatPlugin), typeof(ScythesPlugin)] : [typeof(ActiveCombat.ActiveCombatPlugin)]);
 World.Enter();
 
 string line;

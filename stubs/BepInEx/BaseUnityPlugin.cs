@@ -54,12 +54,15 @@ namespace BepInEx.Bootstrap
     public static class Chainloader
     {
         /// <summary>Starts a plug-in as the loader does: its component on a new GameObject (constructor, then Awake), then Start.</summary>
-        public static BaseUnityPlugin LoadPlugin(Type pluginType)
+        public static BaseUnityPlugin LoadPlugin(Type pluginType) => LoadPlugins(pluginType)[0];
+
+        /// <summary>Starts plug-ins in the order given: every one's Awake, then their Start.</summary>
+        public static BaseUnityPlugin[] LoadPlugins(params Type[] pluginTypes)
         {
-            GameObject host = new GameObject(pluginType.GetCustomAttribute<BepInPlugin>()!.Name);
-            BaseUnityPlugin plugin = (BaseUnityPlugin)host.AddComponent(pluginType);
+            BaseUnityPlugin[] plugins = Array.ConvertAll(pluginTypes,
+                type => (BaseUnityPlugin)new GameObject(type.GetCustomAttribute<BepInPlugin>()!.Name).AddComponent(type));
             PlayerLoop.StartPending();
-            return plugin;
+            return plugins;
         }
     }
 }

@@ -191,7 +191,7 @@ public partial class Character : MonoBehaviour
     public bool IsOnGround() => m_groundContact;
     public bool IsSwimming() => transform.position.y < ZoneSystem.instance.m_waterLevel - 1f;
     public bool IsRunning() => m_running;
-    public bool IsStaggering() => InState("stagger");
+    public bool IsStaggering() => InState("stagger") || m_animator.GetNextAnimatorStateInfo(0).IsTag("stagger");
     public bool InAttack() => InState("attack");
     public bool InDodge() => InState("dodge") || m_animator.GetNextAnimatorStateInfo(0).IsTag("dodge");
 

@@ -89,6 +89,7 @@ public static partial class Content
             ("CookedMeat", Food(30f, 10f, 0f, 2f)),
             ("Honey", Food(8f, 35f, 0f, 1f)),
             ("MagicJam", Food(18f, 18f, 40f, 2f)),
+            ("Scythe", Weapon(one, Skill.Polearms, Pose.OneHanded, Melee("scythe_swing", 1, 12f, 2f), "slash", 50f)),
         };
         return table.Select(entry =>
         {

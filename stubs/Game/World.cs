@@ -165,7 +165,8 @@ public static partial class World
         Print($"animation {current[0].clip.name} {F(me.m_animator.GetCurrentAnimatorStateInfo(0).normalizedTime)} speed {F(me.m_animator.speed)}"
             + (next.Length > 0 ? $" -> {next[0].clip.name}" : ""));
         Attack attack = me.m_currentAttack;
-        Print(attack == null ? "attack none" : $"attack {attack.m_trigger} damage x{F(attack.m_damageMultiplier)} stamina x{F(attack.m_staminaMultiplier)} ({F(attack.GetAttackStamina())})");
+        Print(attack == null ? "attack none" : $"attack {attack.m_trigger} damage x{F(attack.m_damageMultiplier)} stamina x{F(attack.m_staminaMultiplier)} ({F(attack.GetAttackStamina())})"
+            + $" {attack.m_attackType} range {F(attack.m_attackRange)} radius {F(attack.m_attackRadius)}");
         if (me.m_actionQueue.Count > 0) Print("pending " + string.Join(", ", me.m_actionQueue.Select(a => $"{Name(a.m_item)} {F(a.m_time)}/{F(a.m_duration)}")));
         if (me.m_reloading) Print($"pending reload {F(me.m_reloadTimer)}");
         Print($"hud health {F(Hud.instance.m_healthBarSlow.GetValue())} fast {F(Hud.instance.m_healthBarFast.GetValue())}");
