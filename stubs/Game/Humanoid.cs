@@ -59,11 +59,11 @@ public partial class Humanoid : Character
     public ItemDrop.ItemData GetCurrentBlocker() =>
         m_leftItem != null && m_leftItem.m_shared.m_blockPower > 0f ? m_leftItem : GetCurrentWeapon();
 
-    /// <summary>Refused while dodging, already attacking or out of breath; otherwise a clone of the weapon's attack starts.</summary>
+    /// <summary>Refused while dodging, already attacking, sheathing or out of breath; otherwise a clone of the weapon's attack starts.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public bool StartAttack(Character target, bool secondaryAttack)
     {
-        if (InDodge() || InAttack() || IsDead() || (m_currentAttack != null && !m_currentAttack.IsDone())) return false;
+        if (InDodge() || InAttack() || IsDead() || (m_currentAttack != null && !m_currentAttack.IsDone()) || InSheathe()) return false;
         ItemDrop.ItemData weapon = GetCurrentWeapon();
         if (weapon == null) return false;
         Attack attack = secondaryAttack ? weapon.m_shared.m_secondaryAttack : weapon.m_shared.m_attack;
@@ -166,6 +166,7 @@ public partial class Humanoid : Character
     public void HideHandItems()
     {
         if (m_rightItem == null && m_leftItem == null) return;
+        StartSheathe();
         ItemDrop.ItemData right = m_rightItem, left = m_leftItem;
         UnequipItem(right, false);
         UnequipItem(left, false);
@@ -178,6 +179,7 @@ public partial class Humanoid : Character
     {
         ItemDrop.ItemData right = m_hiddenRightItem, left = m_hiddenLeftItem;
         m_hiddenRightItem = m_hiddenLeftItem = null;
+        if (left != null || right != null) StartSheathe();
         if (left != null) EquipItem(left, false);
         if (right != null) EquipItem(right, false);
     }

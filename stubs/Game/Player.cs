@@ -151,7 +151,7 @@ public partial class Player : Humanoid
     protected override void OnHitWhileDodging() => RPC_HitWhileDodging(0L);
 
     protected override Vector3 GetMoveVelocity() => InDodge() ? m_dodgeDir * 6f : base.GetMoveVelocity();
-    protected override bool CanRun() => HaveStamina(1f) && !IsEncumbered();
+    protected override bool CanRun() => HaveStamina(1f) && !IsEncumbered() && !InSheathe();
 
     public void SetRun(bool run)
     {
@@ -170,7 +170,8 @@ public partial class Player : Humanoid
     }
 
     /// <summary>Running, jumping and dodging drop the queued equips and stop loading.</summary>
-    private void StopActions()
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void StopActions()
     {
         m_actionQueue.Clear();
         m_reloading = false;
@@ -203,7 +204,8 @@ public partial class Player : Humanoid
     }
 
     /// <summary>A weapon that needs loading loads while no attack runs: its reload time less half of it at full skill, using stamina as it goes.</summary>
-    private void UpdateWeaponLoading(float dt)
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void UpdateWeaponLoading(float dt)
     {
         ItemDrop.ItemData weapon = GetCurrentWeapon();
         Attack attack = weapon?.m_shared.m_attack;
