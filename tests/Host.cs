@@ -60,7 +60,7 @@ public static class Host
     }
 
     /// <summary>Runs the host example in a new folder, with a config file written there first if given.</summary>
-    public static (string Output, string Config) RunHost(string input, string config = null)
+    public static (string Output, string Config) RunHost(string input, string config = null, string arguments = "")
     {
         string folder = Directory.CreateTempSubdirectory("activecombat-host").FullName;
         string path = Path.Combine(folder, "BepInEx", "config", ActiveCombatPlugin.PluginGUID + ".cfg");
@@ -69,7 +69,7 @@ public static class Host
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllText(path, config);
         }
-        ProcessStartInfo start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Example.dll"))
+        ProcessStartInfo start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Example.dll") + " " + arguments)
         {
             WorkingDirectory = folder, RedirectStandardInput = true, RedirectStandardOutput = true
         };

@@ -118,8 +118,8 @@ namespace UnityEngine
         public bool IsInTransition(int layer) => _next != null;
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) => Info(_current);
         public AnimatorStateInfo GetNextAnimatorStateInfo(int layer) => Info(_next);
-        public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layer) => ClipInfo(_current, _next == null ? 1f : 1f - _transition / TransitionTime);
-        public AnimatorClipInfo[] GetNextAnimatorClipInfo(int layer) => ClipInfo(_next, _transition / TransitionTime);
+        public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layer) => ClipInfo(_current);
+        public AnimatorClipInfo[] GetNextAnimatorClipInfo(int layer) => ClipInfo(_next);
 
         private static AnimatorStateInfo Info(State state) => state == null ? default : new AnimatorStateInfo
         {
@@ -127,8 +127,9 @@ namespace UnityEngine
             normalizedTime = state.Time / state.Clip.length, length = state.Clip.length, speed = 1f,
         };
 
-        private static AnimatorClipInfo[] ClipInfo(State state, float weight) =>
-            state == null ? Array.Empty<AnimatorClipInfo>() : new[] { new AnimatorClipInfo { clip = state.Clip, weight = weight } };
+        /// <summary>A state plays one clip, so that clip has the state's whole weight.</summary>
+        private static AnimatorClipInfo[] ClipInfo(State state) =>
+            state == null ? Array.Empty<AnimatorClipInfo>() : new[] { new AnimatorClipInfo { clip = state.Clip, weight = 1f } };
 
         private void Update() => Advance(Time.deltaTime * speed);
 
