@@ -55,7 +55,7 @@ public class FallingDodgingTests
         // Caught half way: the rest is a 6 m fall from a standstill, though the take-off was 12 m up.
         player.m_body.linearVelocity = UnityEngine.Vector3.zero;
         World.Wait(3f);
-        Assert.InRange(500f - player.GetHealth(), 4f, 8f);
+        Assert.InRange(500f - player.GetHealth(), 5f, 10f);
     }
 
     [Theory]

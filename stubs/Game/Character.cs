@@ -90,8 +90,9 @@ public partial class Character : MonoBehaviour
             Vector3 walk = GetMoveVelocity();
             velocity = new Vector3(walk.x, velocity.y, walk.z);
         }
-        velocity += Physics.gravity * dt;
+        // The step takes the speed the frame starts with, and gravity then adds to it.
         Vector3 step = velocity * dt;
+        velocity += Physics.gravity * dt;
         MoveAgainstCharacters(ref step);
         Vector3 position = transform.position + step;
         float ground = ZoneSystem.instance.GetGroundHeight(position);
