@@ -155,6 +155,7 @@ public partial class Attack
         };
         hit.ApplyModifier(m_damageMultiplier);
         hit.SetAttacker(m_character);
+        if (target != null) System.Console.WriteLine($"[Hit] {m_weapon.m_dropPrefab?.name} hits {target.m_name} for {hit.GetTotalDamage().ToString("0.##", System.Globalization.CultureInfo.InvariantCulture)}");
         return hit;
     }
 }

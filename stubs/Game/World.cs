@@ -183,7 +183,7 @@ public static partial class World
 
     private static System.Collections.Generic.IEnumerable<Character> Creatures() => Character.GetAllCharacters().Where(c => c != Me).ToList();
     private static string Name(ItemDrop.ItemData item) => item == null ? "-" : $"{item.m_dropPrefab?.name} ({F(item.m_shared.m_movementModifier)})";
-    private static string Back(GameObject instance) => instance == null ? "-" : $"{instance.name} on {instance.transform.parent?.name}";
+    private static string Back(GameObject instance) => instance == null ? "-" : $"{instance.name} on {instance.transform.parent?.name} {instance.transform.parent?.localPosition}";
     private static string F(float value) => value.ToString("0.##", CultureInfo.InvariantCulture);
     private static void Print(string text) => System.Console.WriteLine(text);
 }

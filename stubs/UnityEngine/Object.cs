@@ -39,6 +39,8 @@ namespace UnityEngine
             {
                 foreach (Component component in gameObject.Components.ToList())
                     Destroy(component);
+                foreach (Transform child in gameObject.transform.Children.ToList())
+                    Destroy(child.gameObject);
             }
             else if (obj is MonoBehaviour behaviour && !behaviour._destroyed)
             {
