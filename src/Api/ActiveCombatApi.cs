@@ -36,7 +36,8 @@ namespace ActiveCombat.Api
         dualWieldAs = Array.Find(WeaponClass.OneHanded, weapon => (object)weapon == WeaponClass.Named(definition.DualWieldAs))
           ?? throw new ArgumentException(name + " can't be dual wielded as '" + definition.DualWieldAs + "': use Swords, Axes, Maces or Knives.", nameof(definition));
       }
-      WeaponClass weaponClass = WeaponClass.Add(name, definition.MovementModifier, dualWieldAs);
+      // The definition's multiplier (1 leaves speed alone) becomes the game's modifier (0 does).
+      WeaponClass weaponClass = WeaponClass.Add(name, definition.MovementModifier - 1f, dualWieldAs);
       // Passed in a fixed order: Sprint, Roll, Jump, Counter. Any of them may be null.
       Movesets.Movesets.AddClass(
         config, weaponClass, new[] { definition.Sprint, definition.Roll, definition.Jump, definition.Counter },

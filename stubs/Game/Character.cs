@@ -202,7 +202,8 @@ public partial class Character : MonoBehaviour
     public virtual bool IsEncumbered() => false;
     public virtual void AddAdrenaline(float v) { }
     public virtual float GetSkillFactor(Skills.SkillType skill) => 0f;
-    public virtual void RaiseSkill(Skills.SkillType skill, float value = 1f) { }
+    /// <summary>A creature has no skills; a tame levels its owner's.</summary>
+    public virtual void RaiseSkill(Skills.SkillType skill, float value = 1f) => GetComponent<Tameable>()?.RaiseOwnerSkill(this, value);
     public virtual void Message(MessageHud.MessageType type, string msg) { }
     public virtual bool HaveStamina(float amount = 0f) => true;
     public virtual void UseStamina(float stamina) { }
