@@ -92,7 +92,7 @@ public partial class Attack
         else DoMeleeAttack();
     }
 
-    /// <summary>Hits each character in reach within the arc ahead; each hit gives the attacker adrenaline, the swing raises the skill.</summary>
+    /// <summary>Hits each character in reach within the arc ahead; a swing that hits gives the attacker adrenaline once and raises the skill.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void DoMeleeAttack()
     {
@@ -105,13 +105,13 @@ public partial class Attack
             if (!CanHit(target) || toTarget.magnitude - target.GetRadius() > m_attackRange
                 || Vector3.Dot(self.forward, toTarget.normalized) < Mathf.Cos(arc / 2f * Mathf.Deg2Rad)) continue;
             target.Damage(NewHit(target, toTarget.normalized));
-            m_character.AddAdrenaline(1f);
             hitSomething = true;
         }
+        if (hitSomething) m_character.AddAdrenaline(1f);
         if (hitSomething) m_character.RaiseSkill(m_weapon.m_shared.m_skillType, m_raiseSkillAmount);
     }
 
-    /// <summary>Hits each character within m_attackRadius of the point the weapon lands, in front.</summary>
+    /// <summary>Hits each character within m_attackRadius of the point the weapon lands, in front; each hit gives the attacker adrenaline.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void DoAreaAttack()
     {

@@ -89,6 +89,7 @@ public static partial class Content
             ("CookedMeat", Food(30f, 10f, 0f, 2f)),
             ("Honey", Food(8f, 35f, 0f, 1f)),
             ("MagicJam", Food(18f, 18f, 40f, 2f)),
+            ("ArmorMageChest", new() { m_itemType = ItemType.Chest, m_eitrRegenModifier = 0.5f, m_weight = 5f, m_armor = 4f }),
         };
         return table.Select(entry =>
         {

@@ -71,7 +71,7 @@ public partial class Player : Humanoid
         UpdateWeaponLoading(dt);
     }
 
-    /// <summary>Running drains stamina; once its delay has run out stamina regenerates (faster when lower), likewise eitr; adrenaline drains after its delay.</summary>
+    /// <summary>Running drains stamina; once its delay has run out stamina regenerates (faster when lower), likewise eitr (gear regen added); adrenaline drains after its delay.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void UpdateStats(float dt)
     {
@@ -94,6 +94,7 @@ public partial class Player : Humanoid
             float regen = m_eitrRegen + (1f - m_eitr / maxEitr) * m_eitrRegen;
             float multiplier = 1f;
             m_seman.ModifyEitrRegen(ref multiplier);
+            multiplier += GetEquipmentEitrRegenModifier();
             m_eitr = Mathf.Min(maxEitr, m_eitr + regen * multiplier * dt * Game.m_eitrRate);
         }
         float maxAdrenaline = GetMaxAdrenaline();
@@ -277,6 +278,7 @@ public partial class Player : Humanoid
     public void AddEitr(float v) => m_eitr = Mathf.Min(m_eitr + v, GetMaxEitr());
 
     /// <summary>Uses stamina and holds its regen off for m_staminaRegenDelay.</summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
     public override void UseStamina(float v)
     {
         if (v <= 0f) return;
