@@ -90,8 +90,9 @@ public partial class Character : MonoBehaviour
             Vector3 walk = GetMoveVelocity();
             velocity = new Vector3(walk.x, velocity.y, walk.z);
         }
-        velocity += Physics.gravity * dt;
+        // The step takes the speed the frame starts with, and gravity then adds to it.
         Vector3 step = velocity * dt;
+        velocity += Physics.gravity * dt;
         MoveAgainstCharacters(ref step);
         Vector3 position = transform.position + step;
         float ground = ZoneSystem.instance.GetGroundHeight(position);
@@ -202,7 +203,8 @@ public partial class Character : MonoBehaviour
     public virtual bool IsEncumbered() => false;
     public virtual void AddAdrenaline(float v) { }
     public virtual float GetSkillFactor(Skills.SkillType skill) => 0f;
-    public virtual void RaiseSkill(Skills.SkillType skill, float value = 1f) { }
+    /// <summary>A creature has no skills; a tame levels its owner's.</summary>
+    public virtual void RaiseSkill(Skills.SkillType skill, float value = 1f) => GetComponent<Tameable>()?.RaiseOwnerSkill(this, value);
     public virtual void Message(MessageHud.MessageType type, string msg) { }
     public virtual bool HaveStamina(float amount = 0f) => true;
     public virtual void UseStamina(float stamina) { }
