@@ -19,7 +19,7 @@ public class ScythesPlugin : BaseUnityPlugin
         ActiveCombatApi.AddWeaponClass(Config, new WeaponClassDefinition("Scythes")
         {
             Sprint = new MovesetEntry("scythe_swing") { Damage = 1.2f },
-            MovementModifier = -0.1f,
+            MovementModifier = 0.95f,
             DualWieldAs = "Swords",
             TestKitPrefab = "Scythe"
         });

@@ -35,6 +35,9 @@ public static class Host
         Load();
         foreach (Character character in Character.GetAllCharacters().ToList())
             UnityEngine.Object.Destroy(character.gameObject);
+        // A moment passes before the new player enters, so what the last one did is over (a roll's
+        // or a perfect block's window).
+        PlayerLoop.Run(1.5f);
         World.Enter();
         return Player.m_localPlayer;
     }

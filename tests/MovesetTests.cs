@@ -13,12 +13,12 @@ using Xunit;
 
 public class MovesetTests
 {
-    /// <summary>A fresh player with the weapon in hand, once an earlier test's roll or block is out of its window.</summary>
+    /// <summary>A fresh player with the weapon in hand.</summary>
     private static Player Armed(string weapon = "SwordIron")
     {
         Player player = Host.Fresh();
         World.Equip(weapon, null);
-        World.Wait(1.1f);
+        World.Wait(0.1f);
         return player;
     }
 
@@ -144,9 +144,11 @@ public class MovesetTests
         Character boar = Character.GetAllCharacters().First(c => c != player);
         World.Spawn("Troll", 6f, 1, false, false);
         Character troll = Character.GetAllCharacters().Last();
-        Do("plunge");
+        // From 14 m the swing held at its trail would run on long before the landing.
+        World.Fall(14f, false);
+        World.Wait(0.3f);
         World.Attack(false);
-        World.Wait(0.5f);
+        World.Wait(1f);
         Assert.Equal((0f, false), (player.m_animator.speed, player.IsOnGround()));
         if (stagger) player.Stagger(Vector3.back);
         World.Wait(1.5f);
@@ -195,7 +197,7 @@ public class MovesetTests
             "run on\nmove 0 1\nwait 0.1\nattack\nstats\nwait 1.5\n", arguments: "scythes").Output;
         Assert.Equal(4, Regex.Matches(output, @"\[Info   :Scythes\] Refused: ").Count);
         Assert.Single(Regex.Matches(output, "Animations were added after"));
-        foreach (string shown in new[] { "added 19 items", "left Scythe (-0.1) pose DualAxes", "attack scythe_swing damage x1.2", "IsMovesetAttack True", "IsMovesetAttack False" })
+        foreach (string shown in new[] { "added 19 items", "left Scythe (-0.05) pose DualAxes", "attack scythe_swing damage x1.2", "IsMovesetAttack True", "IsMovesetAttack False" })
             Assert.Contains(shown, output);
     }
 

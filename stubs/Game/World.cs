@@ -172,7 +172,7 @@ public static partial class World
         Print($"hud health {F(Hud.instance.m_healthBarSlow.GetValue())} fast {F(Hud.instance.m_healthBarFast.GetValue())}");
         Print($"inventory {me.m_inventory.NrOfItems()}/{me.m_inventory.m_width * me.m_inventory.m_height}");
         foreach (Character creature in Creatures())
-            Print($"creature {creature.m_name} health {F(creature.GetHealth())}/{F(creature.GetMaxHealth())} at {creature.transform.position} level {creature.m_level}{(creature.IsBoss() ? " boss" : "")}");
+            Print($"creature {creature.m_name} health {F(creature.GetHealth())}/{F(creature.GetMaxHealth())} at {creature.transform.position} level {creature.m_level}{(creature.IsBoss() ? " boss" : "")}{(creature.IsStaggering() ? " staggering" : "")}");
     }
 
     private static ItemDrop.ItemData Give(string prefab)
