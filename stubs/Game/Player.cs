@@ -71,7 +71,7 @@ public partial class Player : Humanoid
         UpdateWeaponLoading(dt);
     }
 
-    /// <summary>Running drains stamina; once its delay has run out stamina regenerates (faster when lower), likewise eitr; adrenaline drains after its delay.</summary>
+    /// <summary>Running drains stamina; once its delay has run out stamina regenerates (faster when lower), likewise eitr (gear regen added); adrenaline drains after its delay.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void UpdateStats(float dt)
     {
@@ -94,6 +94,7 @@ public partial class Player : Humanoid
             float regen = m_eitrRegen + (1f - m_eitr / maxEitr) * m_eitrRegen;
             float multiplier = 1f;
             m_seman.ModifyEitrRegen(ref multiplier);
+            multiplier += GetEquipmentEitrRegenModifier();
             m_eitr = Mathf.Min(maxEitr, m_eitr + regen * multiplier * dt * Game.m_eitrRate);
         }
         float maxAdrenaline = GetMaxAdrenaline();
@@ -151,7 +152,7 @@ public partial class Player : Humanoid
     protected override void OnHitWhileDodging() => RPC_HitWhileDodging(0L);
 
     protected override Vector3 GetMoveVelocity() => InDodge() ? m_dodgeDir * 6f : base.GetMoveVelocity();
-    protected override bool CanRun() => HaveStamina(1f) && !IsEncumbered();
+    protected override bool CanRun() => HaveStamina(1f) && !IsEncumbered() && !InSheathe();
 
     public void SetRun(bool run)
     {
@@ -170,7 +171,8 @@ public partial class Player : Humanoid
     }
 
     /// <summary>Running, jumping and dodging drop the queued equips and stop loading.</summary>
-    private void StopActions()
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void StopActions()
     {
         m_actionQueue.Clear();
         m_reloading = false;
@@ -203,7 +205,8 @@ public partial class Player : Humanoid
     }
 
     /// <summary>A weapon that needs loading loads while no attack runs: its reload time less half of it at full skill, using stamina as it goes.</summary>
-    private void UpdateWeaponLoading(float dt)
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void UpdateWeaponLoading(float dt)
     {
         ItemDrop.ItemData weapon = GetCurrentWeapon();
         Attack attack = weapon?.m_shared.m_attack;
@@ -277,6 +280,7 @@ public partial class Player : Humanoid
     public void AddEitr(float v) => m_eitr = Mathf.Min(m_eitr + v, GetMaxEitr());
 
     /// <summary>Uses stamina and holds its regen off for m_staminaRegenDelay.</summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
     public override void UseStamina(float v)
     {
         if (v <= 0f) return;
