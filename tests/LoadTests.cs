@@ -114,18 +114,23 @@ public class LoadTests
         Assert.Contains("no feature called \"Nope\"", output);
     }
 
-    [Fact]
-    public void AFeatureWhosePatchFailsIsOffAlone()
+    [Theory]
+    [InlineData("Player.RPC_HitWhileDodging", "Feature \"Dodge experience\" is off: Player_RPC_HitWhileDodging_XpPatch couldn't be patched", "adrenaline 5.2/30")]
+    [InlineData("Player.UseStamina", "The mod is off: Player_UseStamina_Patch couldn't be patched", "adrenaline 1/30")]
+    public void AFailedPatchTurnsOffItsFeatureOrForTheCoreTheMod(string method, string log, string adrenaline)
     {
         // The host runs StartupHook before the plug-in loads.
         Environment.SetEnvironmentVariable("DOTNET_STARTUP_HOOKS", typeof(StartupHook).Assembly.Location);
+        Environment.SetEnvironmentVariable("ACTIVECOMBAT_EMPTY", method);
         try
         {
-            var (output, _) = Host.RunHost("equip TrinketAdrenaline\nequip SwordIron\nwait 1\nattack\nwait 1.5\nstats\n");
-            Assert.Contains("Feature \"Adrenaline\" is off: Projectile_OnHit_Patch couldn't be patched", output);
+            var (output, _) = Host.RunHost("equip TrinketAdrenaline\nequip SwordIron\nwait 1\nattack\nwait 1.5\ndodge\nwait 1.5\nstats\n");
+            Assert.Contains(log, output);
             Assert.Single(Regex.Matches(output, "is off"));
-            // The melee transpiler, patched before the failing one, is off too: vanilla's one point.
-            Assert.Contains("adrenaline 1/30", output);
+            // Adrenaline stays on only after a feature's failure; the dodge patch, patched before
+            // the failing one, is off too: vanilla's dodge experience.
+            Assert.Contains(adrenaline, output);
+            Assert.Contains("Dodge 0 (0.03/", output);
         }
         finally { Environment.SetEnvironmentVariable("DOTNET_STARTUP_HOOKS", null); }
     }
@@ -167,12 +172,16 @@ public class LoadTests
     }
 }
 
-// Run in the host process when a test names this assembly in DOTNET_STARTUP_HOOKS: another patch
-// takes the adrenaline call out of the projectile hit, as a game update might.
+// Run in the host process when a test names this assembly in DOTNET_STARTUP_HOOKS: before the
+// plug-in loads, the method named in ACTIVECOMBAT_EMPTY loses its body, as a game update might change it.
 internal static class StartupHook
 {
-    public static void Initialize() => new Harmony("test.other").Patch(AccessTools.Method(typeof(Projectile), nameof(Projectile.OnHit)),
-        transpiler: new HarmonyMethod(typeof(StartupHook), nameof(Drop)));
+    public static void Initialize()
+    {
+        string[] method = Environment.GetEnvironmentVariable("ACTIVECOMBAT_EMPTY").Split('.');
+        new Harmony("test.update").Patch(AccessTools.Method(typeof(Player).Assembly.GetType(method[0]), method[1]),
+            transpiler: new HarmonyMethod(typeof(StartupHook), nameof(Empty)));
+    }
 
-    private static IEnumerable<CodeInstruction> Drop(IEnumerable<CodeInstruction> code) => Transpile.RemoveCall(code, "AddAdrenaline", 2, "test");
+    private static IEnumerable<CodeInstruction> Empty(IEnumerable<CodeInstruction> code) => new[] { new CodeInstruction(System.Reflection.Emit.OpCodes.Ret) };
 }
