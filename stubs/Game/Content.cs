@@ -89,6 +89,7 @@ public static partial class Content
             ("CookedMeat", Food(30f, 10f, 0f, 2f)),
             ("Honey", Food(8f, 35f, 0f, 1f)),
             ("MagicJam", Food(18f, 18f, 40f, 2f)),
+            ("Boulder", new() { m_itemType = ItemType.Material, m_weight = 400f }),
         };
         return table.Select(entry =>
         {
@@ -102,7 +103,7 @@ public static partial class Content
         }).ToList();
     }
 
-    /// <summary>The creatures: health, resistances.</summary>
+    /// <summary>The creatures: health, resistances; the mage holds a blood-magic staff.</summary>
     public static Character Creature(string name, Vector3 position, Quaternion rotation)
     {
         (float health, HitData.DamageModifiers modifiers)? creature = name switch
@@ -110,6 +111,7 @@ public static partial class Content
             "Boar" => (300f, new HitData.DamageModifiers()),
             "Skeleton" => (200f, new HitData.DamageModifiers { m_slash = HitData.DamageModifier.Resistant, m_pierce = HitData.DamageModifier.VeryResistant, m_blunt = HitData.DamageModifier.Weak }),
             "Troll" => (800f, new HitData.DamageModifiers { m_pierce = HitData.DamageModifier.Resistant }),
+            "BloodMage" => (200f, new HitData.DamageModifiers()),
             _ => null,
         };
         if (creature == null) return null;
@@ -117,7 +119,8 @@ public static partial class Content
         go.transform.position = position;
         go.transform.rotation = rotation;
         go.AddComponent<MonsterAI>();
-        Character character = go.AddComponent<Character>();
+        Character character = name == "BloodMage" ? go.AddComponent<Humanoid>() : go.AddComponent<Character>();
+        if (character is Humanoid mage) mage.EquipItem(mage.m_inventory.AddItem("StaffBlood", 1, 1, 0, 0L, ""));
         character.m_name = name;
         character.m_maxHealth = character.m_health = creature.Value.health;
         character.m_damageModifiers = creature.Value.modifiers;
