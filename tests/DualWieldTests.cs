@@ -139,7 +139,7 @@ public class DualWieldTests
     [InlineData("WeaponStep2", "SpearBronze", "spear_poke")]
     [InlineData("WeaponStep1", null, "WeaponStep1")]
     [InlineData(" None ", "SwordIron", null)]
-    public void WeaponStepsResolveToTheMainWeaponsChain(string animation, string prefab, string expected)
+    public void WeaponStepsResolveToTheMainWeaponsChain(string animation, string? prefab, string? expected)
     {
         Host.Load();
         ConfigFile config = new ConfigFile(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()), false);

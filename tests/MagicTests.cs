@@ -62,7 +62,7 @@ public class MagicTests
     [Theory]
     [InlineData("MagicJam", 5f, 8f, "fx_StaffShield_Break")]
     [InlineData("CookedMeat", 0f, 15f, null)]
-    public void ShieldIsCappedByTheEitrLeft(string food, float eitr, float health, string effect)
+    public void ShieldIsCappedByTheEitrLeft(string food, float eitr, float health, string? effect)
     {
         Player player = Host.Fresh();
         World.Eat(food);
