@@ -82,7 +82,12 @@ public partial class Attack
         else if (m_wasInAttack || m_time > 1f) Stop();
     }
 
-    public void Stop() => m_isDone = true;
+    /// <summary>The attack's end also ends the speed its clip set.</summary>
+    public void Stop()
+    {
+        m_isDone = true;
+        m_character.m_animator.speed = 1f;
+    }
     public bool IsDone() => m_isDone;
 
     public void OnAttackTrigger()
