@@ -177,7 +177,6 @@ public partial class Character : MonoBehaviour
 
     public float GetHealth() => m_health;
     public virtual float GetMaxHealth() => m_maxHealth;
-    public void SetMaxHealth(float health) { m_maxHealth = health; m_health = Mathf.Min(m_health, health); }
     public void Heal(float hp, bool showText = true) => m_health = Mathf.Min(m_health + hp, GetMaxHealth());
     public void UseHealth(float hp) => m_health = Mathf.Max(1f, m_health - hp);
     public bool IsDead() => m_health <= 0f;

@@ -16,7 +16,6 @@ public partial class SEMan
     }
 
     public bool RemoveStatusEffect(string name) => m_statusEffects.RemoveAll(effect => effect.m_name == name) > 0;
-    public bool HaveStatusEffect(string name) => m_statusEffects.Exists(effect => effect.m_name == name);
 
     public void Update(float dt)
     {

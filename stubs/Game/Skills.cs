@@ -42,7 +42,6 @@ public partial class Skills : MonoBehaviour
             return true;
         }
 
-        public float GetLevelPercentage() => m_accumulator / GetNextLevelRequirement();
     }
 
     public Player m_player;

@@ -9,7 +9,6 @@ public partial class ZDO
     public ZDOID m_uid = new ZDOID(++s_nextId);
 
     public void Set(int hash, float value) => m_floats[hash] = value;
-    public float GetFloat(int hash, float defaultValue = 0f) => m_floats.TryGetValue(hash, out float value) ? value : defaultValue;
 }
 
 public struct ZDOID
@@ -21,6 +20,4 @@ public struct ZDOID
 public static partial class ZDOVars
 {
     public static readonly int s_stamina = "stamina".GetStableHashCode();
-    public static readonly int s_health = "health".GetStableHashCode();
-    public static readonly int s_eitr = "eitr".GetStableHashCode();
 }

@@ -6,6 +6,4 @@ public partial class ZNetView : MonoBehaviour
     private readonly ZDO m_zdo = new ZDO();
 
     public ZDO GetZDO() => m_zdo;
-    public bool IsValid() => true;
-    public bool IsOwner() => true;
 }

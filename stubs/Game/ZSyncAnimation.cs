@@ -7,5 +7,4 @@ public partial class ZSyncAnimation : MonoBehaviour
     public Animator m_animator;
 
     public void SetTrigger(string name) => m_animator.SetTrigger(name);
-    public void SetSpeed(float speed) => m_animator.speed = speed;
 }

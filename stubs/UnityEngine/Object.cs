@@ -189,7 +189,6 @@ namespace UnityEngine
     public static class Time
     {
         public static float time { get; private set; }
-        public static float fixedTime => time;
         public static float deltaTime => fixedDeltaTime;
         public static float fixedDeltaTime => 0.02f;
         public static int frameCount { get; private set; }

@@ -50,7 +50,6 @@ namespace UnityEngine
         }
 
         public int contactCount => _normals.Length;
-        public Vector3 GetNormal(int i) => _normals[i];
         public float GetStaticFriction(int i) => _staticFriction[i];
         public float GetDynamicFriction(int i) => _dynamicFriction[i];
         public void SetStaticFriction(int i, float friction) => _staticFriction[i] = friction;
