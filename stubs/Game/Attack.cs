@@ -112,8 +112,9 @@ public partial class Attack
             target.Damage(NewHit(target, toTarget.normalized));
             hitSomething = true;
         }
-        if (hitSomething) m_character.AddAdrenaline(1f);
-        if (hitSomething) m_character.RaiseSkill(m_weapon.m_shared.m_skillType, m_raiseSkillAmount);
+        if (!hitSomething) return;
+        m_character.AddAdrenaline(1f);
+        m_character.RaiseSkill(m_weapon.m_shared.m_skillType, m_raiseSkillAmount);
     }
 
     /// <summary>Hits each character within m_attackRadius of the point the weapon lands, in front; each hit gives the attacker adrenaline.</summary>

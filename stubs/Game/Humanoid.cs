@@ -209,11 +209,14 @@ public partial class Humanoid : Character
 
     public void SetAnimationState(ItemDrop.ItemData.AnimationState state) => m_animationState = state;
 
-    public override float GetEquipmentMovementModifier()
+    public override float GetEquipmentMovementModifier() => EquippedSum(shared => shared.m_movementModifier);
+
+    /// <summary>A value of the equipped items' shared data, added up.</summary>
+    protected float EquippedSum(System.Func<ItemDrop.ItemData.SharedData, float> value)
     {
-        float modifier = 0f;
+        float sum = 0f;
         foreach (ItemDrop.ItemData item in EquippedItems)
-            if (item != null) modifier += item.m_shared.m_movementModifier;
-        return modifier;
+            if (item != null) sum += value(item.m_shared);
+        return sum;
     }
 }
