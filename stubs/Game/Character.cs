@@ -195,7 +195,7 @@ public partial class Character : MonoBehaviour
     public bool InAttack() => InState("attack");
     public bool InDodge() => InState("dodge") || m_animator.GetNextAnimatorStateInfo(0).IsTag("dodge");
 
-    /// <summary>Whether the animator plays a state of that tag (heading into it during a transition doesn't count yet, except for a dodge).</summary>
+    /// <summary>Whether the animator plays a state of that tag (heading into it during a transition doesn't count yet, except for a dodge or a stagger).</summary>
     protected bool InState(string tag) => m_animator.GetCurrentAnimatorStateInfo(0).IsTag(tag);
 
     public virtual bool IsBlocking() => false;
