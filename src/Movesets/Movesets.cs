@@ -326,7 +326,7 @@ namespace ActiveCombat.Movesets
         // Warned once per animation name, whichever class or context asked for it.
         if (Warned.Add(entry.Animation))
           ActiveCombatPlugin.Log.LogWarning(
-            $"Moveset.{weapon}.{context}: there's no attack animation " +
+            $"Moveset.{weapon}.{AttackContexts.Setting(context)}: there's no attack animation " +
             $"'{entry.Animation}', so the weapon's own attack plays");
         // Falls back to the weapon's own attack.
         entry = null;
