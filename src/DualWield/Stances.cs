@@ -516,8 +516,10 @@ internal sealed class StanceStepSettings
             return null;
         }
 
-        // Without a main-hand weapon, the text is used as it stands as the animation name.
-        if (!animation.StartsWith(WeaponStep, StringComparison.Ordinal) || mainHand == null)
+        // Without a main-hand weapon, or without a step number, the text is used as it stands as the
+        // animation name.
+        if (!animation.StartsWith(WeaponStep, StringComparison.Ordinal) || mainHand == null ||
+            !int.TryParse(animation.Substring(WeaponStep.Length), NumberStyles.Integer, CultureInfo.InvariantCulture, out var step))
         {
             return animation;
         }
@@ -525,7 +527,7 @@ internal sealed class StanceStepSettings
         var attack = mainHand.m_shared.m_attack;
         // WeaponStep3 gives 2. With chain levels 2 it clamps to 1, giving the weapon's animation
         // name plus "1". A chain of one or less uses the name alone.
-        var number = int.Parse(animation.Substring(WeaponStep.Length), CultureInfo.InvariantCulture) - 1;
+        var number = step - 1;
         return attack.m_attackChainLevels <= 1
             ? attack.m_attackAnimation
             : attack.m_attackAnimation + Math.Min(number, attack.m_attackChainLevels - 1);

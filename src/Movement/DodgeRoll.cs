@@ -58,8 +58,8 @@ namespace ActiveCombat.Movement
             if (state.tagHash != DodgeTag)
                 return true;
 
-            // A higher dodge skill pulls the tumble end in.
-            float tumbleEnd = TumbleEnd + CombatConfig.RollAttackDelay.Value * (1f - player.GetSkillFactor(Skills.SkillType.Dodge));
+            // In seconds. A higher dodge skill pulls the tumble end in.
+            float tumbleEnd = TumbleEnd * RollLength + CombatConfig.RollAttackDelay.Value * (1f - player.GetSkillFactor(Skills.SkillType.Dodge));
 
             return state.normalizedTime * RollLength < tumbleEnd;
         }

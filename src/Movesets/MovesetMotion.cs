@@ -169,9 +169,10 @@ namespace ActiveCombat.Movesets
 
     public static bool AllowHit(Character character)
     {
-      // Hits pass when not a plunge, when one was already held, or on the ground; _releasing lets
-      // the hit fired from FixedUpdate through.
-      if (_releasing || !IsActive(character, out var player) || !_hold || _hitHeld || player.IsOnGround())
+      // Hits pass when not a plunge, when one was already held, when the hold is over, or on the
+      // ground; _releasing lets the hit fired from FixedUpdate through.
+      if (_releasing || !IsActive(character, out var player) || !_hold || _hitHeld || (_holdUsed && !_frozen) ||
+          player.IsOnGround())
         return true;
       // The first airborne hit of a plunge is skipped now and kept for landing.
       _hitHeld = true;
