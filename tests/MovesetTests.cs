@@ -1,4 +1,4 @@
-// Movesets (J22) and the API for other plug-ins (J27): what the player does picks the attack, through
+// Movesets and the API for other plug-ins: what the player does picks the attack, through
 // the plug-in as loaded, then the rules of contexts, entries, plunges and the armour factor.
 using System;
 using System.Linq;
