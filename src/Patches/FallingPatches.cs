@@ -45,7 +45,7 @@ namespace ActiveCombat.Patches
 
         static IEnumerable<CodeInstruction> Transpiler(IEnumerable<CodeInstruction> instructions)
         {
-            return Transpile.RemoveCall(instructions, "RaiseSkill", 3, nameof(Player_Dodge_XpPatch)) == null ? null : Transpile.ReplaceCall(instructions, "InAttack", Replacement, nameof(Player_UpdateDodge_StartedAttackPatch));
+            return Transpile.ReplaceCall(instructions, "InAttack", Replacement, nameof(Player_UpdateDodge_StartedAttackPatch));
         }
     }
 
