@@ -185,19 +185,19 @@ namespace ActiveCombat.Core
     private static string? FindMissingMember(Type type)
     {
       // Start from every method and constructor of the patch class and the types nested in it.
-      Stack<MethodBase> queue = new Stack<MethodBase>();
+      Stack<MethodBase> pending = new Stack<MethodBase>();
       // Outermost(t) == type also matches the patch class itself.
       foreach (Type nested in AccessTools.GetTypesFromAssembly(OurAssembly).Where(t => Outermost(t) == type))
       {
         foreach (MethodBase method in nested.GetMethods(AccessTools.allDeclared))
-          queue.Push(method);
+          pending.Push(method);
         foreach (MethodBase method in nested.GetConstructors(AccessTools.allDeclared))
-          queue.Push(method);
+          pending.Push(method);
       }
       HashSet<MethodBase> visited = new HashSet<MethodBase>();
-      while (queue.Count > 0)
+      while (pending.Count > 0)
       {
-        MethodBase method = queue.Pop();
+        MethodBase method = pending.Pop();
         // Skips methods already searched, which also ends recursion between the mod's methods.
         if (!visited.Add(method))
           continue;
@@ -211,7 +211,7 @@ namespace ActiveCombat.Core
           Callees[method] = callees;
         }
         foreach (MethodBase callee in callees!)
-          queue.Push(callee);
+          pending.Push(callee);
       }
       return null;
     }

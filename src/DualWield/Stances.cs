@@ -386,10 +386,10 @@ internal static class Stances
     /// Every call is balanced by <see cref="AfterHit"/>.
     public static HitState BeforeHit(Humanoid humanoid)
     {
-        var starting = _current;
+        var current = _current;
         var attack = humanoid.m_currentAttack;
         // Any other attack gets null and keeps its own weapon. AfterHit accepts that null.
-        if (starting == null || attack == null || !ReferenceEquals(starting.Attack, attack) ||
+        if (current == null || attack == null || !ReferenceEquals(current.Attack, attack) ||
             !CombatConfig.DualWield.Value)
         {
             return null;
@@ -399,9 +399,9 @@ internal static class Stances
         // An ineligible off hand makes "off" fall back to the main-hand weapon.
         var off = OffHand.IsEligible(humanoid.m_leftItem) ? humanoid.m_leftItem : main;
         // Counts every call. The two-hit orders split only hit 0 from all later hits.
-        var hitNumber = starting.Hits++;
+        var hitNumber = current.Hits++;
         var state = new HitState(attack);
-        switch (starting.Hands)
+        switch (current.Hands)
         {
             case StanceHands.Left:
                 attack.m_weapon = off;
@@ -527,10 +527,9 @@ internal sealed class StanceStepSettings
         var attack = mainHand.m_shared.m_attack;
         // WeaponStep3 gives 2. With chain levels 2 it clamps to 1, giving the weapon's animation
         // name plus "1". A chain of one or less uses the name alone.
-        var number = step - 1;
         return attack.m_attackChainLevels <= 1
             ? attack.m_attackAnimation
-            : attack.m_attackAnimation + Math.Min(number, attack.m_attackChainLevels - 1);
+            : attack.m_attackAnimation + Math.Min(step - 1, attack.m_attackChainLevels - 1);
     }
 
     /// <summary>

@@ -24,30 +24,30 @@ namespace ActiveCombat.Movesets
       MovesetEntry defaults, StanceHands? hands = null)
     {
       _defaults = defaults;
-      // Each Acceptable call takes the current value and lowers it, so the first setting gets 100
+      // Each Synced call takes the current value and lowers it, so the first setting gets 100
       // and the settings keep the order they're bound in.
       int order = 100;
 
-      ConfigDescription Acceptable(string text, AcceptableValueBase range = null) =>
+      ConfigDescription Synced(string text, AcceptableValueBase range = null) =>
         new ConfigDescription(text + " (Synced with server)", range,
           new ConfigurationManagerAttributes { IsAdminOnly = true, Order = order-- });
 
       // With no defaults the section binds Weapon, so it plays the weapon's own attack.
       _animation = config.Bind(section, "Animation", defaults?.Animation ?? "Weapon",
-        Acceptable(
+        Synced(
           "The animation of the " + attack +
           "; activecombat_anim lists them. Weapon plays the weapon's own attack instead, and the rest of " +
           "this section is ignored."));
       // Hands is bound only for stances; otherwise the Hands property gives Right.
       if (hands != null)
         _hands = config.Bind(section, "Hands", hands.Value,
-          Acceptable("Which weapon each hit uses: Right (main hand), Left (off-hand), Both (each weapon " +
+          Synced("Which weapon each hit uses: Right (main hand), Left (off-hand), Both (each weapon " +
                      "deals half the damage), or RightThenLeft and LeftThenRight for animations that hit twice."));
       // Damage and stamina are factors between 0 and 5.
       _damage = config.Bind(section, "Damage", defaults?.Damage ?? 1f,
-        Acceptable("Damage, times the weapon's own primary attack.", new AcceptableValueRange<float>(0f, 5f)));
+        Synced("Damage, times the weapon's own primary attack.", new AcceptableValueRange<float>(0f, 5f)));
       _stamina = config.Bind(section, "Stamina", defaults?.Stamina ?? 1f,
-        Acceptable("Stamina cost, times the weapon's own primary attack.", new AcceptableValueRange<float>(0f, 5f)));
+        Synced("Stamina cost, times the weapon's own primary attack.", new AcceptableValueRange<float>(0f, 5f)));
     }
 
     /// <summary>The hands bound, Right when none are.</summary>

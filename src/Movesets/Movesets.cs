@@ -274,10 +274,10 @@ namespace ActiveCombat.Movesets
       if (!(humanoid is Player player) || player != Player.m_localPlayer) return;
 
       AttackContext context = AttackContexts.Detect(player, out float height);
-      bool wired = CombatConfig.MovesetsEnabled.Value && MovesetParts.Any;
+      bool movesetsOn = CombatConfig.MovesetsEnabled.Value && MovesetParts.Any;
 
       // A primary attack in a context: the dual-wield stance's attack for that context.
-      if (wired && !secondaryAttack && context != AttackContext.None)
+      if (movesetsOn && !secondaryAttack && context != AttackContext.None)
       {
         Stances.StanceAttack stance = Stances.BeginContext(player, context);
         MovesetEntry applied = MovesetParts.Apply(stance?.Entry);
@@ -294,7 +294,7 @@ namespace ActiveCombat.Movesets
       }
 
       // Otherwise the dual-wield stance's own attack, the secondary included.
-      if (secondaryAttack || context == AttackContext.None || !wired)
+      if (secondaryAttack || context == AttackContext.None || !movesetsOn)
       {
         Stances.StanceAttack stance = Stances.Begin(player, secondaryAttack);
         if (stance != null && HasAnimation(player, stance.Entry.Animation))
@@ -314,7 +314,7 @@ namespace ActiveCombat.Movesets
 
       // Secondary attacks, and everything when movesets are off, stop here with the weapon's own
       // attack.
-      if (secondaryAttack || !wired) return;
+      if (secondaryAttack || !movesetsOn) return;
 
       WeaponClass weapon = WeaponClasses.Of(player.GetCurrentWeapon());
       if (weapon == WeaponClass.None || context == AttackContext.None ||

@@ -34,11 +34,11 @@ namespace ActiveCombat.Regen
             if (player.IsBlocking()) { wanted *= 0.8f; }
 
             // Starts at 1 so ModifyStaminaRegen leaves a pure multiplier from status effects.
-            float seman = 1f;
-            player.m_seman.ModifyStaminaRegen(ref seman);
+            float multiplier = 1f;
+            player.m_seman.ModifyStaminaRegen(ref multiplier);
 
             // Clamped to max and written to the ZDO so the synced value matches.
-            player.m_stamina = Mathf.Min(max, player.m_stamina + wanted * seman * share * dt * Game.m_staminaRegenRate);
+            player.m_stamina = Mathf.Min(max, player.m_stamina + wanted * multiplier * share * dt * Game.m_staminaRegenRate);
             player.m_nview.GetZDO().Set(ZDOVars.s_stamina, player.m_stamina);
         }
 
