@@ -35,8 +35,7 @@ namespace ActiveCombat.Adrenaline
       }
       // For example, a gain of 1, a combo multiplier of 1.3 and a damage factor of 1 give 1.3
       // times the amount.
-      float gained = amount * CombatConfig.AdrenalineHitGain.Value * Combo() * HitDamage.TakeFactor();
-      character.AddAdrenaline(gained);
+      character.AddAdrenaline(amount * CombatConfig.AdrenalineHitGain.Value * Combo() * HitDamage.TakeFactor());
     }
 
     /// <summary>Counts hits landed within the combo window of each other and returns the

@@ -31,9 +31,9 @@ namespace ActiveCombat.Api
       // A null or empty DualWieldAs leaves the class unable to be dual wielded.
       if (!string.IsNullOrEmpty(definition.DualWieldAs))
       {
-        // The cast to object makes this a reference comparison, so the name must resolve to the
-        // very instance listed among the one-handed classes.
-        dualWieldAs = Array.Find(WeaponClass.OneHanded, weapon => (object)weapon == WeaponClass.Named(definition.DualWieldAs))
+        // A reference comparison, so the name must resolve to the very instance listed among the
+        // one-handed classes.
+        dualWieldAs = Array.Find(WeaponClass.OneHanded, weapon => weapon == WeaponClass.Named(definition.DualWieldAs))
           ?? throw new ArgumentException(name + " can't be dual wielded as '" + definition.DualWieldAs + "': use Swords, Axes, Maces or Knives.", nameof(definition));
       }
       // The definition's multiplier (1 leaves speed alone) becomes the game's modifier (0 does).

@@ -68,7 +68,7 @@ namespace ActiveCombat.Falling
         {
             float e = CombatConfig.FallDamageCurve.Value;
 
-            if (fall <= SafeHeight || fall >= 20f || Mathf.Approximately(e, 1f))
+            if (fall <= SafeHeight || fall >= SafeHeight + DamageRange || Mathf.Approximately(e, 1f))
                 return fall;
 
             // Example: e = 2 turns a 12 fall into 4 + 16 × 0.5² = 8. e = 0.5 turns it into about

@@ -18,8 +18,7 @@ namespace ActiveCombat.Magic
             if (share <= 0f || eitr <= 0f || damage <= 0f)
                 return;
 
-            float eitrRate = Game.m_eitrRate;
-            float eitrPerDamage = perDamage * eitrRate;
+            float eitrPerDamage = perDamage * Game.m_eitrRate;
             float absorbedDamage = damage * share;
             bool drained = false;
 

@@ -84,7 +84,7 @@ namespace ActiveCombat.Movement
             ItemDrop.ItemData.SharedData shared = item.m_shared;
 
             if (shared.m_itemType == ItemDrop.ItemData.ItemType.Shield)
-                return prefab.Contains("Buckler") && vanilla <= -0.05f ? Buckler : (float?)null;
+                return prefab.Contains("Buckler") && vanilla <= -0.05f ? Buckler : null;
 
             WeaponClass weaponClass = WeaponClasses.Of(item, prefab);
 
