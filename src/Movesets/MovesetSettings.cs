@@ -42,7 +42,7 @@ namespace ActiveCombat.Movesets
       if (hands != null)
         _hands = config.Bind(section, "Hands", hands.Value,
           Synced("Which weapon each hit uses: Right (main hand), Left (off-hand), Both (each weapon " +
-                     "deals half the damage), or RightThenLeft and LeftThenRight for animations that hit twice."));
+                 "deals half the damage), or RightThenLeft and LeftThenRight for animations that hit twice."));
       // Damage and stamina are factors between 0 and 5.
       _damage = config.Bind(section, "Damage", defaults?.Damage ?? 1f,
         Synced("Damage, times the weapon's own primary attack.", new AcceptableValueRange<float>(0f, 5f)));
